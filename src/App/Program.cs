@@ -78,9 +78,9 @@ namespace App
         /// <param name="e">イベントデータ</param>
         private static void ExceptionLog(string kind, Exception e)
         {
-            // The log folder is a sibling of the executable's folder; if it does not exist, the
-            // StreamWriter throws inside the handler itself.
+            // The log folder is a sibling of the executable's folder, created here when missing.
             var dir = $"{System.IO.Path.GetDirectoryName(System.Reflection.Assembly.GetExecutingAssembly().Location)}\\..\\log\\";
+            Directory.CreateDirectory(dir);
             var thisAppName = ((AssemblyProductAttribute)Attribute.GetCustomAttribute(Assembly.GetExecutingAssembly(), typeof(AssemblyProductAttribute))).Product;
 
             // One file per product, kind and day, with dots in the product name turned into

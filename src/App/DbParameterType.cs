@@ -1,0 +1,11 @@
+namespace App
+{
+    /// <summary>
+    /// バインドパラメータの型
+    /// </summary>
+    public enum DbParameterType
+    {
+        nVarChar,
+        Char,
+    }
+}

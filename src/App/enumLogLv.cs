@@ -1,0 +1,11 @@
+namespace App
+{
+    /// <summary>
+    /// ログレベル
+    /// </summary>
+    public enum enumLogLv
+    {
+        INFO,
+        ERROR,
+    }
+}

@@ -1,0 +1,148 @@
+using System;
+using System.Diagnostics;
+using System.Globalization;
+using System.IO;
+using System.Linq;
+using System.Net.Sockets;
+using System.Text.RegularExpressions;
+using System.Threading;
+using Xunit;
+
+namespace App.Tests
+{
+    public class DaycloseTests : ProgramRun
+    {
+        private const string Done = "日締め処理を完了しました。";
+
+        private static bool Closed(string log) => log.Contains(Done) || log.Contains("[ERROR]");
+
+        private static string SystemValues(params string[] keys) =>
+            Sql($"SELECT STRING_AGG(KEY_ID || '=' || VAL, ',' ORDER BY KEY_ID) FROM M_SYSTEM WHERE KEY_ID IN ('{string.Join("','", keys)}')");
+
+        private static DateTime NextTime(string key) =>
+            DateTime.ParseExact(Sql($"SELECT VAL FROM M_SYSTEM WHERE KEY_ID = '{key}'"), "yyyy/MM/dd HH:mm:ss", CultureInfo.InvariantCulture);
+
+        [Fact]
+        public void StartsAndRollsOldShipDateToToday()
+        {
+            Sql($"INSERT INTO M_LINE (PROC_NO, LINE_NO, SHIP_DATE) VALUES ('01', '01', '20240101'), ('01', '02', '{Day(0)}')");
+
+            var log = Run(l => l.Contains("出荷日変更"));
+
+            Assert.Contains("日締めタスクを起動しました。(OM.1.0.0)", log);
+            Assert.Contains("<DbName>dayclose</DbName>", log);
+            Assert.Contains($"出荷日変更→{Day(0)}／工程=>01／ラインNo=>01", log);
+            Assert.Equal($"{Day(0)}|日締めタスク\n{Day(0)}|", Sql("SELECT SHIP_DATE || '|' || COALESCE(UPDATED_BY, '') FROM M_LINE ORDER BY LINE_NO"));
+        }
+
+        [Fact]
+        public void DaycloseOnRequestPurgesWhatIsPastItsSavingDays()
+        {
+            Sql("UPDATE M_SYSTEM SET VAL = '1' WHERE KEY_ID = 'SYS_DAYCLOSE_REQ';"
+              + "UPDATE M_SYSTEM SET VAL = '2099/01/01 00:00:00' WHERE KEY_ID IN ('SYS_NEXT_DAYCLOSE_TM', 'SYS_NEXT_REBOOT_TM');"
+              + $"INSERT INTO T_PRINT VALUES ('P1', 1, 1, '{Day(-31)}'), ('P2', 1, 1, '{Day(-30)}'), ('P3', 1, 0, '{Day(-31)}');"
+              + "INSERT INTO T_ORDER VALUES ('P1'), ('P2'), ('P3');"
+              + "INSERT INTO T_LOG VALUES (CURRENT_DATE - 30), (CURRENT_DATE - 29)");
+            // SYS_DUMP_SAVE_DAYS = 7, SYS_RESULT_SAVE_DAYS = 30
+            var dump = Dir("dump");
+            File.WriteAllText(Path.Combine(dump, "old.dump"), "");
+            File.SetLastWriteTime(Path.Combine(dump, "old.dump"), DateTime.Now.AddDays(-8));
+            File.WriteAllText(Path.Combine(dump, "new.dump"), "");
+            File.SetLastWriteTime(Path.Combine(dump, "new.dump"), DateTime.Now.AddDays(-6));
+            foreach (var name in new[] { Day(-31), Day(-30), "abc" })
+            {
+                Directory.CreateDirectory(Path.Combine(Dir("data/sn"), name));
+            }
+
+            var log = Run(Closed);
+
+            Assert.Contains(Done, log);
+            Assert.Contains("DBバックアップ...完了／../dump/dayclose_", log);
+            Assert.Contains("バキューム実行...完了", log);
+            Assert.Equal(5, Regex.Matches(log, "更新完了／更新不要").Count); // ソート表サーバなし
+            Assert.False(File.Exists(Path.Combine(dump, "old.dump")));
+            Assert.True(File.Exists(Path.Combine(dump, "new.dump")));
+            Assert.Single(Directory.GetFiles(dump, "dayclose_*.dump"));
+            Assert.Equal(new[] { Day(-30), "abc" }, Directory.GetDirectories(Dir("data/sn")).Select(Path.GetFileName).OrderBy(n => n));
+            Assert.Equal("P2,P3|P2,P3|1", Sql("SELECT (SELECT STRING_AGG(ORDER_NO, ',' ORDER BY ORDER_NO) FROM T_PRINT) || '|' || (SELECT STRING_AGG(ORDER_NO, ',' ORDER BY ORDER_NO) FROM T_ORDER) || '|' || (SELECT COUNT(*) FROM T_LOG WHERE CREATED = CURRENT_DATE - 29)"));
+            Assert.Equal("1", Sql("SELECT COUNT(*) FROM T_LOG"));
+            Assert.Equal("SYS_DAYCLOSE_REQ=0,SYS_NEXT_DAYCLOSE_TM=,SYS_NEXT_REBOOT_TM=,SYS_REBOOT_REQ=0", SystemValues("SYS_DAYCLOSE_REQ", "SYS_NEXT_DAYCLOSE_TM", "SYS_NEXT_REBOOT_TM", "SYS_REBOOT_REQ"));
+        }
+
+        [Fact]
+        public void AutoDaycloseRunsOnlyWhenItsTimeHasCome()
+        {
+            Sql("UPDATE M_SYSTEM SET VAL = '1' WHERE KEY_ID = 'SYS_AUTO_DAYCLOSE';"
+              + "UPDATE M_SYSTEM SET VAL = '2020/01/01 00:00:00' WHERE KEY_ID = 'SYS_NEXT_DAYCLOSE_TM'");
+
+            Assert.Contains(Done, Run(Closed));
+            var next = NextTime("SYS_NEXT_DAYCLOSE_TM");
+            Assert.InRange(next, DateTime.Now, DateTime.Now.AddDays(1));
+            Assert.Equal(new TimeSpan(2, 0, 0), next.TimeOfDay); // SYS_DAYCLOSE_TM
+
+            File.Delete(LogFile);
+            var log = Run(l => false, 5);
+            Assert.Contains("日締めタスクを起動しました。", log);
+            Assert.DoesNotContain("日締め処理を開始しました。", log);
+        }
+
+        [Fact]
+        public void FailedDeleteRollsBackAllThreeDeletes()
+        {
+            Sql("UPDATE M_SYSTEM SET VAL = '1' WHERE KEY_ID = 'SYS_DAYCLOSE_REQ';"
+              + "INSERT INTO T_PRINT VALUES ('P1', 1, 1, '20200101'); INSERT INTO T_ORDER VALUES ('P1'); INSERT INTO T_LOG VALUES ('2020-01-01');"
+              + "CREATE OR REPLACE FUNCTION T_LOG_LOCKED() RETURNS TRIGGER LANGUAGE plpgsql AS $$BEGIN RAISE EXCEPTION 'T_LOG is locked'; END$$;"
+              + "CREATE TRIGGER T_LOG_LOCKED BEFORE DELETE ON T_LOG EXECUTE FUNCTION T_LOG_LOCKED()");
+
+            var log = Run(Closed);
+
+            Assert.Contains("発行実績削除...完了(1行)", log);
+            Assert.Contains("T_LOG is locked", log);
+            Assert.DoesNotContain(Done, log);
+            Assert.Equal("1|1|1", Sql("SELECT (SELECT COUNT(*) FROM T_ORDER) || '|' || (SELECT COUNT(*) FROM T_PRINT) || '|' || (SELECT COUNT(*) FROM T_LOG)"));
+        }
+
+        [Fact]
+        public void FailedPassAndFailedStartLandInTheExceptionLog()
+        {
+            var config = Path.Combine(ExeDir, "Config.xml");
+            var saved = File.ReadAllText(config);
+            Func<string, string> exceptionLog = kind => Path.Combine(LogDir, $"Evrino_Dayclose_{kind}_{DateTime.Now:yyyyMMdd}.log");
+            try
+            {
+                // データベースに繋がらない
+                File.WriteAllText(config, saved.Replace("<DbPort>5432</DbPort>", "<DbPort>1</DbPort>"));
+                Run(l => File.Exists(exceptionLog("ThreadException")), 30);
+                Assert.Contains("Exception while connecting", File.ReadAllText(exceptionLog("ThreadException")));
+
+                // 設定ファイルがなく、ログフォルダもまだない
+                File.Delete(config);
+                Directory.Delete(LogDir, true);
+                Run(l => false, 30);
+                Assert.Contains("Config.xml", File.ReadAllText(exceptionLog("UnhandledException")));
+            }
+            finally
+            {
+                File.WriteAllText(config, saved);
+            }
+        }
+
+        [Fact]
+        public void DeleteExpireFolderDeletesOnlyNumericFoldersBeforeTheDate()
+        {
+            var dir = Dir("data/ym");
+            foreach (var name in new[] { "20240229", "20240301", "abc" })
+            {
+                Directory.CreateDirectory(Path.Combine(dir, name));
+            }
+            Logger.Initialize();
+
+            using (var form = new FrmMain())
+            {
+                form.DeleteExpireFolder(dir, new DateTime(2024, 3, 1));
+            }
+
+            Assert.Equal(new[] { "20240301", "abc" }, Directory.GetDirectories(dir).Select(Path.GetFileName).OrderBy(n => n));
+        }
+    }
+}
