@@ -128,6 +128,85 @@ namespace App.Tests
         }
 
         [Fact]
+        public void SortCdUpdateRestoresEachKindThroughTheSsmStandIn()
+        {
+            var served = Dir("served");
+            foreach (var kind in new[] { "MYSQL", "MSSQL64", "MSSQL86", "POCKETSQL", "SQLITE" })
+            {
+                Sql($"DROP TABLE IF EXISTS M_SORTCD_{kind}; CREATE TABLE M_SORTCD_{kind} (SORT_CD VARCHAR(20)); INSERT INTO M_SORTCD_{kind} VALUES ('{kind}')");
+                Tool("pg_dump", "-Fc", "-t", $"m_sortcd_{kind.ToLower()}", "-f", Path.Combine(served, $"SORTCD_{kind}.backup"));
+                Sql($"DROP TABLE M_SORTCD_{kind}");
+            }
+            File.WriteAllText(Path.Combine(served, "SORTCD_SQLITE.backup"), "corrupt");
+            var server = Process.Start(new ProcessStartInfo("python3", $"-m http.server 8000 --bind 127.0.0.1 --directory \"{served}\"") { UseShellExecute = false, RedirectStandardError = true });
+            try
+            {
+                for (var i = 0; i < 50 && !Listening(8000); i++) Thread.Sleep(200);
+                Sql("UPDATE M_SYSTEM SET VAL = '1' WHERE KEY_ID = 'SYS_DAYCLOSE_REQ'");
+
+                var log = Run(Closed);
+
+                Assert.Contains(Done, log);
+                foreach (var label in new[] { "MySQL", "SQL Server(64bit)", "SQL Server(32bit)", "Pocket SQL" })
+                {
+                    Assert.Contains($"{label}更新完了／pg_restore: ", log);
+                }
+                Assert.Contains("SQLite更新失敗／pg_restore: error: ", log);
+                Assert.Equal("MSSQL64,MSSQL86,MYSQL,POCKETSQL", Sql("SELECT STRING_AGG(SORT_CD, ',' ORDER BY SORT_CD) FROM (SELECT * FROM M_SORTCD_MYSQL UNION ALL SELECT * FROM M_SORTCD_MSSQL64 UNION ALL SELECT * FROM M_SORTCD_MSSQL86 UNION ALL SELECT * FROM M_SORTCD_POCKETSQL) T"));
+                for (var i = 0; i < 25 && Process.GetProcessesByName("socat").Any(); i++) Thread.Sleep(200);
+                Assert.Empty(Process.GetProcessesByName("socat"));
+
+                // 同じファイルのままなら更新不要
+                File.Delete(LogFile);
+                Sql("UPDATE M_SYSTEM SET VAL = '1' WHERE KEY_ID = 'SYS_DAYCLOSE_REQ'");
+                Assert.Equal(5, Regex.Matches(Run(Closed), "更新完了／更新不要").Count);
+            }
+            finally
+            {
+                server.Kill();
+            }
+        }
+
+        private static bool Listening(int port)
+        {
+            try
+            {
+                using (new TcpClient("127.0.0.1", port)) return true;
+            }
+            catch (SocketException)
+            {
+                return false;
+            }
+        }
+
+        [Fact]
+        public void RebootClearsItsRequestAndAsksShutdownOnce()
+        {
+            var requests = Path.Combine(Dir("log"), "shutdown.log");
+            Environment.SetEnvironmentVariable("SHUTDOWN_LOG", requests);
+            Sql("UPDATE M_SYSTEM SET VAL = '1' WHERE KEY_ID = 'SYS_REBOOT_REQ'");
+
+            var log = Run(l => false);
+
+            Assert.Contains("再起動要求★☆★", log);
+            Assert.Contains("日締めタスクを終了しました。", log);
+            Assert.EndsWith(" /r /t 5", File.ReadAllText(requests).TrimEnd());
+            Assert.Equal("SYS_NEXT_REBOOT_TM=,SYS_REBOOT_REQ=0", SystemValues("SYS_NEXT_REBOOT_TM", "SYS_REBOOT_REQ"));
+
+            // 自動再起動：時刻が過ぎていれば再起動し、次回の時刻を入れる
+            Sql("UPDATE M_SYSTEM SET VAL = '1' WHERE KEY_ID = 'SYS_AUTO_REBOOT';"
+              + "UPDATE M_SYSTEM SET VAL = '2020/01/01 00:00:00' WHERE KEY_ID = 'SYS_NEXT_REBOOT_TM'");
+            Run(l => false);
+            var next = NextTime("SYS_NEXT_REBOOT_TM");
+            Assert.InRange(next, DateTime.Now, DateTime.Now.AddDays(1));
+            Assert.Equal(new TimeSpan(3, 0, 0), next.TimeOfDay); // SYS_REBOOT_TM
+
+            // 時刻前なので再起動しない
+            Run(l => false, 5);
+            Assert.Equal(2, File.ReadAllLines(requests).Length);
+        }
+
+        [Fact]
         public void DeleteExpireFolderDeletesOnlyNumericFoldersBeforeTheDate()
         {
             var dir = Dir("data/ym");

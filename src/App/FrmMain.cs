@@ -93,7 +93,8 @@ namespace App
 
                     Report($"再起動要求★☆★");
                     // The process exits without restarting the timer; the reboot request flag is
-                    // cleared only by a day close, not here.
+                    // cleared first, so the PC is not rebooted again after the restart.
+                    ClearRebootReq();
                     ExitWindows.Reboot(5);
                     Application.Exit();
                     return;
