@@ -30,7 +30,7 @@ namespace App
         #region 接続・トランザクション
 
         /// <summary>
-        /// 接続（初回に開く）
+        /// 接続（開けるまで毎回試す）
         /// </summary>
         private NpgsqlConnection Connection
         {
@@ -39,8 +39,9 @@ namespace App
                 if (conn == null)
                 {
                     var cfg = Config.GetInstance;
-                    conn = new NpgsqlConnection($"Host={cfg.DbHost};Port={cfg.DbPort};Database={cfg.DbName};Username={cfg.DbUser};Password={cfg.DbPassword}");
-                    conn.Open();
+                    var connection = new NpgsqlConnection($"Host={cfg.DbHost};Port={cfg.DbPort};Database={cfg.DbName};Username={cfg.DbUser};Password={cfg.DbPassword}");
+                    connection.Open();
+                    conn = connection;
                 }
                 return conn;
             }
