@@ -15,8 +15,8 @@ namespace App
         static void Main()
         {
             // The mutex is named after the product name, so a second copy of the same product
-            // exits at once; the handle is never released, so the lock lasts until the process
-            // ends.
+            // exits at once; the mutex is kept alive to the end of Main, so the lock lasts until the
+            // process ends.
             var procMutex = new Mutex(false, Application.ProductName);
             if (!procMutex.WaitOne(0, false))
             {
@@ -49,6 +49,7 @@ namespace App
             Application.EnableVisualStyles();
             Application.SetCompatibleTextRenderingDefault(false);
             Application.Run(AppContext.GetInstance.Initialize(new FrmMain()));
+            GC.KeepAlive(procMutex);
         }
 
         /// <summary>
