@@ -563,9 +563,20 @@ namespace App
             this.ProcSession.StartInfo.RedirectStandardError = true;
             this.ProcSession.StartInfo.UseShellExecute = false;
             this.ProcSession.StartInfo.CreateNoWindow = true;
-            // The method returns as soon as the process starts and does not wait for the tunnel to
-            // be ready.
+            // The method returns once the tunnel accepts connections on the local port, the
+            // process has exited, or 30 seconds have passed.
             this.ProcSession.Start();
+            for (var i = 0; i < 300 && !this.ProcSession.HasExited; i++)
+            {
+                try
+                {
+                    using (new System.Net.Sockets.TcpClient("localhost", localPort)) break;
+                }
+                catch (System.Net.Sockets.SocketException)
+                {
+                    System.Threading.Thread.Sleep(100);
+                }
+            }
         }
 
         /// <summary>
@@ -594,6 +605,7 @@ namespace App
                 this.ProcSession.Kill();
             }
 
+            this.ProcSession?.Dispose();
             this.ProcSession = null;
 
             Logger.Output((int)enumLogLv.INFO, "SSMセッション終了");
