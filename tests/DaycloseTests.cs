@@ -110,7 +110,16 @@ namespace App.Tests
             Func<string, string> exceptionLog = kind => Path.Combine(LogDir, $"Evrino_Dayclose_{kind}_{DateTime.Now:yyyyMMdd}.log");
             try
             {
+                // 失敗した周期の後も、次の周期で処理を続ける
+                Sql("INSERT INTO M_LINE (PROC_NO, LINE_NO, SHIP_DATE) VALUES ('01', '01', '20240101');"
+                  + "DROP SEQUENCE IF EXISTS M_LINE_TRIES; CREATE SEQUENCE M_LINE_TRIES;"
+                  + "CREATE OR REPLACE FUNCTION M_LINE_LOCKED_ONCE() RETURNS TRIGGER LANGUAGE plpgsql AS $$BEGIN IF NEXTVAL('M_LINE_TRIES') = 1 THEN RAISE EXCEPTION 'M_LINE is locked'; END IF; RETURN NEW; END$$;"
+                  + "CREATE TRIGGER M_LINE_LOCKED_ONCE BEFORE UPDATE ON M_LINE FOR EACH ROW EXECUTE FUNCTION M_LINE_LOCKED_ONCE()");
+                Assert.Contains("出荷日変更", Run(l => l.Contains("出荷日変更"), 15));
+                Assert.Contains("M_LINE is locked", File.ReadAllText(exceptionLog("ThreadException")));
+
                 // データベースに繋がらない
+                File.Delete(exceptionLog("ThreadException"));
                 File.WriteAllText(config, saved.Replace("<DbPort>5432</DbPort>", "<DbPort>1</DbPort>"));
                 Run(l => File.Exists(exceptionLog("ThreadException")), 30);
                 Assert.Contains("Exception while connecting", File.ReadAllText(exceptionLog("ThreadException")));

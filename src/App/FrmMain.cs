@@ -59,46 +59,56 @@ namespace App
             // Runs at most once per SysCloseCy seconds; the timer still ticks every second but
             // does nothing in between. With SysCloseCy = 60, a pass at 10:00:00 blocks further
             // passes until after 10:01:00.
-            if (LastUpdate < DateTime.Now.AddSeconds((double)(Session.GetInstance.SystemInfo.SysCloseCy * -1)))
+            try
             {
-                // Stamped before the work starts, so the next cycle is counted from the start of
-                // this pass, not its end.
-                LastUpdate = DateTime.Now;
-
-                // 最新化
-                Session.GetInstance.GetSystemData(false);
-
-                // 出荷日付更新
-                UpdateShipDate();
-
-                // 日締め処理
-                if (IsExecDayclose())
+                if (LastUpdate < DateTime.Now.AddSeconds((double)(Session.GetInstance.SystemInfo.SysCloseCy * -1)))
                 {
-                    // 表示
-                    WindowState = FormWindowState.Normal;
+                    // Stamped before the work starts, so the next cycle is counted from the start of
+                    // this pass, not its end.
+                    LastUpdate = DateTime.Now;
 
-                    // The timer is restarted only at the end of this method, so ticks cannot
-                    // overlap while the day close is awaited.
-                    await Dayclose();
+                    // 最新化
+                    Session.GetInstance.GetSystemData(false);
 
-                    // 非表示
-                    WindowState = FormWindowState.Minimized;
+                    // 出荷日付更新
+                    UpdateShipDate();
+
+                    // 日締め処理
+                    if (IsExecDayclose())
+                    {
+                        // 表示
+                        WindowState = FormWindowState.Normal;
+
+                        // The timer is restarted only at the end of this method, so ticks cannot
+                        // overlap while the day close is awaited.
+                        await Dayclose();
+
+                        // 非表示
+                        WindowState = FormWindowState.Minimized;
+                    }
+
+                    // 再起動処理
+                    if (IsExecReboot())
+                    {
+                        // 表示
+                        WindowState = FormWindowState.Normal;
+
+                        Report($"再起動要求★☆★");
+                        // The process exits without restarting the timer; the reboot request flag is
+                        // cleared first, so the PC is not rebooted again after the restart.
+                        ClearRebootReq();
+                        ExitWindows.Reboot(5);
+                        Application.Exit();
+                        return;
+                    }
                 }
-
-                // 再起動処理
-                if (IsExecReboot())
-                {
-                    // 表示
-                    WindowState = FormWindowState.Normal;
-
-                    Report($"再起動要求★☆★");
-                    // The process exits without restarting the timer; the reboot request flag is
-                    // cleared first, so the PC is not rebooted again after the restart.
-                    ClearRebootReq();
-                    ExitWindows.Reboot(5);
-                    Application.Exit();
-                    return;
-                }
+            }
+            catch
+            {
+                // A failed pass goes to Application.ThreadException, and the next cycle still
+                // runs.
+                timMain.Start();
+                throw;
             }
 
             // Ctl
