@@ -49,19 +49,17 @@ namespace App
             Report($"日締めタスクを終了しました。");
         }
 
-#pragma warning disable CS1998
         /// <summary>
         /// タイマイベント
         /// </summary>
         protected override async void TimerTick()
-#pragma warning restore CS1998
         {
             // Runs at most once per SysCloseCy seconds; the timer still ticks every second but
             // does nothing in between. With SysCloseCy = 60, a pass at 10:00:00 blocks further
             // passes until after 10:01:00.
             try
             {
-                if (LastUpdate < DateTime.Now.AddSeconds((double)(Session.GetInstance.SystemInfo.SysCloseCy * -1)))
+                if (LastUpdate < DateTime.Now.AddSeconds(Session.GetInstance.SystemInfo.SysCloseCy * -1))
                 {
                     // Stamped before the work starts, so the next cycle is counted from the start of
                     // this pass, not its end.
